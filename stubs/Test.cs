@@ -1,0 +1,7 @@
+// Stand-in for the test framework's result schema class Test.
+namespace QC.QTMXmlSchema
+{
+    public class Test
+    {
+    }
+}
