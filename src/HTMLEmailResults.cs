@@ -272,8 +272,9 @@ namespace XmlForDB
                 int startOfEndTagIndex = resultStringBuilder.ToString().IndexOf("</td>", endOfTdIndex);
                 int lengthOfMessage = startOfEndTagIndex - endOfTdIndex;
                 // Only line breaks between a "<td>" and the next "</td>" become "<br>"; line
-                // breaks elsewhere in the page stay as they are.
-                resultStringBuilder.Replace("\r\n", "<br>", endOfTdIndex, lengthOfMessage);
+                // breaks elsewhere in the page stay as they are. The XSLT output writes line
+                // breaks as Environment.NewLine.
+                resultStringBuilder.Replace(Environment.NewLine, "<br>", endOfTdIndex, lengthOfMessage);
             }
             return resultStringBuilder.ToString();
         }
