@@ -77,7 +77,10 @@ namespace XmlForDB
                 message.Body = bodyText;
                 message.IsBodyHtml = true;
 
-                SmtpClient client = new SmtpClient(emailHost);
+                // The server comes from the loading program's system.net/mailSettings/smtp/network
+                // setting; emailHost is used when none is configured.
+                SmtpClient client = new SmtpClient();
+                if (string.IsNullOrEmpty(client.Host)) client.Host = emailHost;
                 client.Send(message);
             }
             catch (Exception ex)
