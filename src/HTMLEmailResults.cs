@@ -79,9 +79,12 @@ namespace XmlForDB
 
                 // The server comes from the loading program's system.net/mailSettings/smtp/network
                 // setting; emailHost is used when none is configured.
-                SmtpClient client = new SmtpClient();
-                if (string.IsNullOrEmpty(client.Host)) client.Host = emailHost;
-                client.Send(message);
+                using (SmtpClient client = new SmtpClient())
+                using (message)
+                {
+                    if (string.IsNullOrEmpty(client.Host)) client.Host = emailHost;
+                    client.Send(message);
+                }
             }
             catch (Exception ex)
             {
@@ -135,7 +138,8 @@ namespace XmlForDB
              */
             String[] logFiles = GetLogFileNamesIncludingTestCases();
 
-            String summaryFile = logFiles.Last();
+            // The summary log is the last entry that is not blank, so a trailing ',' is ignored.
+            String summaryFile = logFiles.LastOrDefault(logFile => !string.IsNullOrWhiteSpace(logFile));
             foreach (string logFile in logFiles)
             {
                 if (!string.IsNullOrWhiteSpace(logFile))
@@ -180,10 +184,10 @@ namespace XmlForDB
             // Only the part from "TestCaseLogs" onward is kept, with '*' trimmed from both ends.
             // If the path has no "TestCaseLogs", IndexOf returns -1 and Substring throws.
             remoteFileName = htmlFileName.Substring(startOfUncPath, htmlFileName.Length - startOfUncPath).Trim('*');
-            // The target subfolder under the copy root is created here, so File.Copy can write the
-            // page later without failing on a missing folder.
+            // When copying, the target subfolder under the copy root is created here, so File.Copy
+            // can write the page later without failing on a missing folder.
             string testCaseLogPathOut = Path.Combine(_logCopyPath, Path.GetDirectoryName(remoteFileName));
-            if (!Directory.Exists(testCaseLogPathOut))
+            if (this._copyLogs && !Directory.Exists(testCaseLogPathOut))
             {
                 Directory.CreateDirectory(testCaseLogPathOut);
             }
@@ -298,12 +302,13 @@ namespace XmlForDB
             {
                 if (!string.IsNullOrWhiteSpace(logFile))
                 {
-                    // Generated test case logs are looked for in a folder named like the XML file
-                    // without ".xml", for example "C:\Run\Results.xml" gives "C:\Run\Results".
+                    // Generated test case logs are the XML files in a folder named like the XML file
+                    // without ".xml", for example "C:\Run\Results.xml" gives "C:\Run\Results";
+                    // pages an earlier run wrote there are not read.
                     DirectoryInfo generatedFilesDirectory = new DirectoryInfo(logFile.Replace(".xml", ""));
                     if (generatedFilesDirectory.Exists)
                     {
-                        returnValues.AddRange(generatedFilesDirectory.GetFiles().Select(file => file.FullName));
+                        returnValues.AddRange(generatedFilesDirectory.GetFiles("*.xml").Select(file => file.FullName));
                         // This loop runs over everything gathered so far, so paths from earlier
                         // folders are normalised again each time another folder is added.
                         for (int i = 0; i < returnValues.Count; i++)

@@ -23,7 +23,7 @@ namespace XmlForDB.Tests
         }
 
         /// <summary>
-        /// Pages are written beside the logs, so each run needs a fresh copy of the sample.
+        /// Pages are written beside the logs, so each test runs on its own copy of the sample.
         /// </summary>
         void CopySample()
         {
@@ -51,7 +51,9 @@ namespace XmlForDB.Tests
         [Fact]
         public void PagesWithTheHeaderAreWrittenBesideEachLogAndItsTestCaseLogs()
         {
-            Run("," + SummaryLog, null, null, "");
+            Run("," + SummaryLog + ",", null, null, "");
+            // A second run in the same folder reads the logs again, not the pages of the first.
+            Run(SummaryLog, null, null, "");
 
             foreach (string page in new[] { "Results.html", Path.Combine("Results", "Checkout.html") })
             {
@@ -96,7 +98,6 @@ namespace XmlForDB.Tests
                 string[] page = File.ReadAllText(Path.ChangeExtension(SummaryLog, ".html")).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 Assert.Equal(page, message.SkipWhile(line => line != "").Skip(1).Take(page.Length));
 
-                CopySample();
                 received = Task.Run(() => Receive(listener));
                 Run(SummaryLog, null, "a@mail.example", " ", false);
                 Assert.True(received.Wait(30000), "no message arrived");
