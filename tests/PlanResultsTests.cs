@@ -15,17 +15,12 @@ namespace XmlForDB.Tests
     /// </summary>
     public class PlanResultsTests
     {
-        string _root;
-
-        public PlanResultsTests()
-        {
-            CopySample();
-        }
+        readonly string _root;
 
         /// <summary>
         /// Pages are written beside the logs, so each test runs on its own copy of the sample.
         /// </summary>
-        void CopySample()
+        public PlanResultsTests()
         {
             _root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             foreach (string file in Directory.GetFiles("TestCaseLogs", "*.xml", SearchOption.AllDirectories))
