@@ -107,9 +107,7 @@ namespace XmlForDB
             // the last listed log is the summary log.
             using (StreamReader sr = new StreamReader(logDestinationPaths.Last()))
             {
-                string fileName = logDestinationPaths.Last();
-                string body = sr.ReadToEnd();
-                return body;
+                return sr.ReadToEnd();
             }
         }
 
@@ -146,7 +144,6 @@ namespace XmlForDB
                 {
                     String remoteFileName = this._copyLogs ? GetRemoteFileName(logFile) : logFile;
                     remoteFileName = remoteFileName.Replace(".xml", ".html");
-                    String summaryFileName = Path.GetFileName(summaryFile);
                     // Every page's header links to the share location of the summary page, not to
                     // its own file.
                     String remoteSummaryFileName = GetRemoteFileName(summaryFile);
