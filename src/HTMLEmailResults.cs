@@ -174,13 +174,13 @@ namespace XmlForDB
             return destinationPaths;
         }
 
-        private string GetRemoteFileName(string htmlFileName)
+        private string GetRemoteFileName(string logFileName)
         {
-            string remoteFileName = htmlFileName.Replace(_xmlFilePath, "").TrimStart('\\');
-            int startOfUncPath = htmlFileName.IndexOf("TestCaseLogs");
+            string remoteFileName = logFileName.Replace(_xmlFilePath, "").TrimStart('\\');
+            int startOfUncPath = logFileName.IndexOf("TestCaseLogs");
             // Only the part from "TestCaseLogs" onward is kept, with '*' trimmed from both ends.
             // If the path has no "TestCaseLogs", IndexOf returns -1 and Substring throws.
-            remoteFileName = htmlFileName.Substring(startOfUncPath, htmlFileName.Length - startOfUncPath).Trim('*');
+            remoteFileName = logFileName.Substring(startOfUncPath, logFileName.Length - startOfUncPath).Trim('*');
             // When copying, the target subfolder under the copy root is created here, so File.Copy
             // can write the page later without failing on a missing folder.
             string testCaseLogPathOut = Path.Combine(_logCopyPath, Path.GetDirectoryName(remoteFileName));
@@ -192,9 +192,9 @@ namespace XmlForDB
             return remoteCopyPath;
         }
 
-        private string GetHeaderText(string inputFileName, HtmlLogData logData)
+        private string GetHeaderText(string remoteSummaryFileName, HtmlLogData logData)
         {
-            string HeaderText = string.Format("<div style=\"float:left; margin-right:8px;\"> \r\n            <H1>Test Complete</H1>\r\n            <H2>Plan:{0}</H2>\r\n            <H2>Result:{1}</H2>\r\n            <H2><A HREF='{2}'>{2}</A></H2>\r\n            </DIV>", (logData.testPlanName ?? ""), logData.result, inputFileName);
+            string HeaderText = string.Format("<div style=\"float:left; margin-right:8px;\"> \r\n            <H1>Test Complete</H1>\r\n            <H2>Plan:{0}</H2>\r\n            <H2>Result:{1}</H2>\r\n            <H2><A HREF='{2}'>{2}</A></H2>\r\n            </DIV>", (logData.testPlanName ?? ""), logData.result, remoteSummaryFileName);
             HeaderText += "<div style=\"float:right; margin-right:20px;\">";
 
             HeaderText += @"<TABLE border=""1"" cellspacing=""1"" cellpadding=""1"" style=""border-collapse:collapse;font-family:Verdana;font-size:12pt"" width=""25%"">";
@@ -208,24 +208,24 @@ namespace XmlForDB
             return HeaderText;
         }
 
-        private string CreateHTMLFileFromXMLUsingStyleSheet(string inputFileName, HtmlLogData logData, string destinationFileName)
+        private string CreateHTMLFileFromXMLUsingStyleSheet(string inputFileName, HtmlLogData logData, string remoteSummaryFileName)
         {
             // Replace changes every ".xml" in the path, not only the extension, so a folder name
             // containing ".xml" is changed as well.
             string outFileName = inputFileName.Replace(".xml", ".html");
-            destinationFileName = destinationFileName.Replace(".xml", ".html");
+            remoteSummaryFileName = remoteSummaryFileName.Replace(".xml", ".html");
 
             #region Output HTML File creation
             using (System.IO.StreamReader sr = new StreamReader(inputFileName))
             {
-                String OutputXML = TransformXMLToHTML(sr.ReadToEnd(), GetStyleSheetText());
-                string headerText = GetHeaderText(destinationFileName, logData);
+                String outputHtml = TransformXMLToHTML(sr.ReadToEnd(), GetStyleSheetText());
+                string headerText = GetHeaderText(remoteSummaryFileName, logData);
                 // The header goes right after the first "<body>" the stylesheet emits. If the
                 // output has no lowercase "<body>" tag, no header is added.
-                OutputXML = OutputXML.Replace("<body>", "<body>" + headerText);
+                outputHtml = outputHtml.Replace("<body>", "<body>" + headerText);
                 using (StreamWriter sw = new StreamWriter(outFileName))
                 {
-                    sw.Write(OutputXML);
+                    sw.Write(outputHtml);
                 }
             }
             #endregion
@@ -266,19 +266,19 @@ namespace XmlForDB
 
             StringBuilder resultStringBuilder = new StringBuilder(resultString);
 
-            int endOfTdIndex = 0;
-            while (endOfTdIndex > -1)
+            int startOfTdIndex = 0;
+            while (startOfTdIndex > -1)
             {
                 // Searches from one past the previous match, so each "<td>" is visited once; the
                 // first pass starts at index 1, so a "<td>" at index 0 would be skipped.
-                endOfTdIndex = resultStringBuilder.ToString().IndexOf("<td>", endOfTdIndex + 1);
-                if (endOfTdIndex == -1) break;
-                int startOfEndTagIndex = resultStringBuilder.ToString().IndexOf("</td>", endOfTdIndex);
-                int lengthOfMessage = startOfEndTagIndex - endOfTdIndex;
+                startOfTdIndex = resultStringBuilder.ToString().IndexOf("<td>", startOfTdIndex + 1);
+                if (startOfTdIndex == -1) break;
+                int startOfEndTagIndex = resultStringBuilder.ToString().IndexOf("</td>", startOfTdIndex);
+                int lengthOfMessage = startOfEndTagIndex - startOfTdIndex;
                 // Only line breaks between a "<td>" and the next "</td>" become "<br>"; line
                 // breaks elsewhere in the page stay as they are. The XSLT output writes line
                 // breaks as Environment.NewLine.
-                resultStringBuilder.Replace(Environment.NewLine, "<br>", endOfTdIndex, lengthOfMessage);
+                resultStringBuilder.Replace(Environment.NewLine, "<br>", startOfTdIndex, lengthOfMessage);
             }
             return resultStringBuilder.ToString();
         }

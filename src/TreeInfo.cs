@@ -73,12 +73,12 @@ namespace XmlForDB
         {
             //this function copies an object and returns the copy
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bw = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            bw.Serialize(ms, source);
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Serialize(ms, source);
             // Rewind to the start, since Serialize leaves the position at the end of the written
             // data.
             ms.Seek(0, System.IO.SeekOrigin.Begin);
-            return bw.Deserialize(ms);
+            return formatter.Deserialize(ms);
         }
 
     }
